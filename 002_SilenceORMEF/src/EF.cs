@@ -300,6 +300,8 @@ namespace SilenceORM.EF
         /// <returns></returns>
         private static KeyValuePair<TableAttribute, Dictionary<string, ColumnAttribute>> GetCache(T model)
         {
+            // A null model cannot be a cache key, so its mapping is read without the cache.
+            if (model == null) return ReflectorHelper.GetPropertiesForModel<T>();
             KeyValuePair<TableAttribute, Dictionary<string, ColumnAttribute>> configInfo;
             caches.TryGetValue(model, out configInfo);
 
@@ -311,9 +313,7 @@ namespace SilenceORM.EF
             }
             else
             {
-                // Each miss stores a freshly built mapping; a null model would make
-                // ConcurrentDictionary throw here, so Select with a null condition fails before
-                // reaching SQL.
+                // Each miss stores a freshly built mapping.
                 caches[model] = ReflectorHelper.GetPropertiesForModel<T>();
                 return caches[model];
             }
