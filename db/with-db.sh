@@ -1,0 +1,26 @@
+#!/usr/bin/env bash
+# Runs COMMAND... against the local PostgreSQL cluster 15/main, which stands in for SQL Server:
+# starts the cluster when it is down, creates the login role, the database and TB_Profile when
+# they are missing, and exports SILENCEORM_CONNECTION. Starting the cluster needs root.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+
+if ! pg_lsclusters -h 15 main | grep -q online; then
+    pg_ctlcluster 15 main start
+fi
+
+as_postgres() { runuser -u postgres -- psql -v ON_ERROR_STOP=1 -qtA "$@"; }
+if [ -z "$(as_postgres -c "SELECT 1 FROM pg_roles WHERE rolname = 'silenceorm'")" ]; then
+    as_postgres -c "CREATE ROLE silenceorm LOGIN PASSWORD 'silenceorm'"
+fi
+if [ -z "$(as_postgres -c "SELECT 1 FROM pg_database WHERE datname = 'silenceorm'")" ]; then
+    as_postgres -c "CREATE DATABASE silenceorm OWNER silenceorm"
+fi
+
+export PGHOST=localhost PGUSER=silenceorm PGPASSWORD=silenceorm PGDATABASE=silenceorm
+if [ -z "$(psql -qtA -c "SELECT to_regclass('tb_profile')")" ]; then
+    psql -v ON_ERROR_STOP=1 -q -f db/TB_Profile.sql
+fi
+
+export SILENCEORM_CONNECTION="Host=localhost;Username=silenceorm;Password=silenceorm;Database=silenceorm"
+exec "$@"
