@@ -232,11 +232,10 @@ namespace SilenceORM.EF
             , StringBuilder sql, LinkedList<DbParameter> parms)
         {
             // Identity columns are left out so the database generates them; Item1 lists property
-            // names, which are used directly as the column list rather than the mapped column
-            // names.
+            // names, whose mapped column names make the column list.
             var retInfo = ProvieParameter(model, pmc.Where(c => !c.Value.IsIdentity).ToDictionary(c => c.Key, c => c.Value)
                 , (colName, value) => $"@{value}", parms);
-            sql.AppendFormat("({0})", string.Join(",", retInfo.Item1));
+            sql.AppendFormat("({0})", string.Join(",", retInfo.Item1.Select(c => pmc[c].ColumnName)));
             sql.AppendFormat("\r\n VALUES({0})", string.Join(",", retInfo.Item2));
         }
 

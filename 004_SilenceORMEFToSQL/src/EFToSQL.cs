@@ -106,7 +106,7 @@ namespace SilenceORM.EFToSQL
                         break;
                     case Operate.INSERT:
                         // Identity columns are left out so the database generates their values.
-                        sqlBuild.AppendFormat("({0})", string.Join(",", pams.Where(c => !c.Value.IsIdentity).Select(c => c.Key)));
+                        sqlBuild.AppendFormat("({0})", string.Join(",", pams.Where(c => !c.Value.IsIdentity).Select(c => c.Value.ColumnName)));
                         sqlBuild.AppendFormat("\r\n VALUES({0})", string.Join(",", PrepareSQL<T>(model, pams.Where(c => !c.Value.IsIdentity).ToDictionary(c => c.Key, c => c.Value), (colName, value) => string.Format("@{0}", value), parms)));
                         break;
                     case Operate.UPDATE:
