@@ -105,9 +105,12 @@ namespace SilenceORM.EFToSQL
                         sqlBuild.Append(string.Join(" and ", PrepareSQL<T>(model, pams, (colName, value) => string.Format("{0}=@{1}", colName, value), parms)));
                         break;
                     case Operate.INSERT:
-                        // Identity columns are left out so the database generates their values.
-                        sqlBuild.AppendFormat("({0})", string.Join(",", pams.Where(c => !c.Value.IsIdentity).Select(c => c.Value.ColumnName)));
-                        sqlBuild.AppendFormat("\r\n VALUES({0})", string.Join(",", PrepareSQL<T>(model, pams.Where(c => !c.Value.IsIdentity).ToDictionary(c => c.Key, c => c.Value), (colName, value) => string.Format("@{0}", value), parms)));
+                        // Identity columns are left out so the database generates their values;
+                        // the column list is built by PrepareSQL too, into parameters that are
+                        // dropped, so null properties are left out of both lists alike.
+                        var insertColumns = pams.Where(c => !c.Value.IsIdentity).ToDictionary(c => c.Key, c => c.Value);
+                        sqlBuild.AppendFormat("({0})", string.Join(",", PrepareSQL<T>(model, insertColumns, (colName, value) => colName, new LinkedList<DbParameter>())));
+                        sqlBuild.AppendFormat("\r\n VALUES({0})", string.Join(",", PrepareSQL<T>(model, insertColumns, (colName, value) => string.Format("@{0}", value), parms)));
                         break;
                     case Operate.UPDATE:
                         // The SET list leaves out identity and primary key columns. Because of
