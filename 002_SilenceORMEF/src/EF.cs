@@ -121,8 +121,8 @@ namespace SilenceORM.EF
         {
             //获取配置信息并转换
             var info = GetCache(model);
-            // The mapping dictionary is modified in place; callers receive the same
-            // ColumnAttribute objects that are stored in the cache.
+            // The mapped column names are copies; the ColumnAttribute objects stored in the cache
+            // are left as they are.
             Dictionary<string, ColumnAttribute> propertyMappingColumns = GetPropertyMappColumn(info.Key.Prefix, info.Value);
 
             //获取SQL
@@ -165,15 +165,13 @@ namespace SilenceORM.EF
         private static Dictionary<string, ColumnAttribute> GetPropertyMappColumn(string prefix,
             Dictionary<string, ColumnAttribute> properties)
         {
-            foreach (var pmKey in properties.Keys)
+            // Copies are returned, so the cached mapping keeps its own column names and a reused
+            // mapping gets the prefix once: with prefix "t_" and property "Id", always "t_Id".
+            return properties.ToDictionary(c => c.Key, c => new ColumnAttribute(string.Format("{0}{1}", prefix, c.Value.ColumnName ?? c.Key))
             {
-                // ColumnName is overwritten with prefix plus name on every call, so a cached
-                // mapping gains the prefix again each time it is reused; with prefix "t_" and
-                // property "Id", the first call gives "t_Id" and a second call on the same mapping
-                // gives "t_t_Id".
-                properties[pmKey].ColumnName = string.Format("{0}{1}", prefix, properties[pmKey].ColumnName??pmKey);
-            }
-            return properties;
+                IsPrimaryKey = c.Value.IsPrimaryKey,
+                IsIdentity = c.Value.IsIdentity
+            });
         }
 
         /// <summary>
