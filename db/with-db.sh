@@ -3,7 +3,6 @@
 # starts the cluster when it is down, creates the login role, the database and TB_Profile when
 # they are missing, and exports SILENCEORM_CONNECTION. Starting the cluster needs root.
 set -euo pipefail
-cd "$(dirname "$0")/.."
 
 if ! pg_lsclusters -h 15 main | grep -q online; then
     pg_ctlcluster 15 main start
@@ -19,7 +18,7 @@ fi
 
 export PGHOST=localhost PGUSER=silenceorm PGPASSWORD=silenceorm PGDATABASE=silenceorm
 if [ -z "$(psql -qtA -c "SELECT to_regclass('tb_profile')")" ]; then
-    psql -v ON_ERROR_STOP=1 -q -f db/TB_Profile.sql
+    psql -v ON_ERROR_STOP=1 -q -f "$(dirname "$0")/TB_Profile.sql"
 fi
 
 export SILENCEORM_CONNECTION="Host=localhost;Username=silenceorm;Password=silenceorm;Database=silenceorm"
