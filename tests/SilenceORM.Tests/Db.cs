@@ -35,7 +35,7 @@ namespace SilenceORM.Tests
         /// </summary>
         public static void AddUser(int id, string recordId, string userName)
         {
-            Run("INSERT INTO TB_Profile(Id, RecordId, UserName, UserStatus, UserFrom, IsDel) VALUES(@p0, @p1, @p2, 0, 0, false)", id, recordId, userName);
+            Run("INSERT INTO TB_Profile(Id, RecordId, UserName, UserStatus, UserFrom, IsDel) VALUES(@p0, @p1, @p2, @p3, @p4, @p5)", id, recordId, userName, 0, 0, false);
         }
 
         public static List<string> UserNames(string recordId)

@@ -33,7 +33,7 @@ namespace SilenceORM.Tests
 
             Assert.Equal(1, count);
             Assert.Equal(new[] { "carol 2" }, Db.UserNames("{efc-3}"));
-            Assert.NotEqual(new[] { "0" }, Db.Read("SELECT Id FROM TB_Profile WHERE RecordId = '{efc-3}'"));
+            Assert.NotEqual(new[] { "0" }, Db.Read("SELECT Id FROM TB_Profile WHERE RecordId = @p0", "{efc-3}"));
         }
 
         [Fact]

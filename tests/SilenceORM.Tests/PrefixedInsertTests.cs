@@ -58,7 +58,7 @@ namespace SilenceORM.Tests
             model.Name = "kit";
 
             Assert.Equal(1, EFContext.Update(model));
-            Assert.Equal(new[] { "kit" }, Db.Read("SELECT p_nm FROM T_Pre WHERE p_Key = 'k'"));
+            Assert.Equal(new[] { "kit" }, Db.Read("SELECT p_nm FROM T_Pre WHERE p_Key = @p0", "k"));
         }
     }
 }
