@@ -113,8 +113,8 @@ namespace SilenceORM.EF
     internal static class EFToSQL<T> where T:new()
     {
         //缓存已使用实体类的配置信息
-        static ConcurrentDictionary<T, KeyValuePair<TableAttribute, Dictionary<string, ColumnAttribute>>> caches =
-            new ConcurrentDictionary<T, KeyValuePair<TableAttribute, Dictionary<string, ColumnAttribute>>>();
+        static ConcurrentDictionary<Type, KeyValuePair<TableAttribute, Dictionary<string, ColumnAttribute>>> caches =
+            new ConcurrentDictionary<Type, KeyValuePair<TableAttribute, Dictionary<string, ColumnAttribute>>>();
 
         internal static Tuple<string, DbParameter[], Dictionary<string, string>>
             OperateSQL(T model, Operate operate, string operateSql)
@@ -297,22 +297,21 @@ namespace SilenceORM.EF
         /// <returns></returns>
         private static KeyValuePair<TableAttribute, Dictionary<string, ColumnAttribute>> GetCache(T model)
         {
-            // A null model cannot be a cache key, so its mapping is read without the cache.
-            if (model == null) return ReflectorHelper.GetPropertiesForModel<T>();
+            // The mapping is cached by type, so every model of T, and a null one, shares it.
             KeyValuePair<TableAttribute, Dictionary<string, ColumnAttribute>> configInfo;
-            caches.TryGetValue(model, out configInfo);
+            caches.TryGetValue(typeof(T), out configInfo);
 
             // A missing key leaves configInfo as the default pair, whose Key and Value are both
             // null, so comparing with default distinguishes "not cached" from a cached mapping.
             if (!configInfo.Equals(default(KeyValuePair<TableAttribute, Dictionary<string, ColumnAttribute>>)))
             {
-                return caches[model];
+                return caches[typeof(T)];
             }
             else
             {
                 // Each miss stores a freshly built mapping.
-                caches[model] = ReflectorHelper.GetPropertiesForModel<T>();
-                return caches[model];
+                caches[typeof(T)] = ReflectorHelper.GetPropertiesForModel<T>();
+                return caches[typeof(T)];
             }
         }
     }
