@@ -194,10 +194,9 @@ namespace SilenceORM.EF
         private static void SelectSQL(T model, Dictionary<string, ColumnAttribute> pmc
             , StringBuilder sql, LinkedList<DbParameter> parms)
         {
-            var retInfo = ProvieParameter(model, pmc, (colName, value) => $"{colName}=@{value}", parms);
-            sql.Append("\r\n WHERE ");
-            // With no non-null properties the join is empty and the text ends in "WHERE ", which
-            // the database rejects.
+            var retInfo = ProvieParameter(model, pmc, (colName, value) => $"{colName}=@{value}", parms, true);
+            // With no property set there is no condition and no WHERE, so every row is selected.
+            if (retInfo.Item2.Count > 0) sql.Append("\r\n WHERE ");
             sql.Append(string.Join(" and ", retInfo.Item2));
         }
 
@@ -249,9 +248,9 @@ namespace SilenceORM.EF
         {
             //set语句只更新非主键字段
             var retInfo = ProvieParameter(model, pmc.Where(c => !c.Value.IsIdentity && !c.Value.IsPrimaryKey).ToDictionary(c => c.Key, c => c.Value)
-                , (colName, proName) => $"{colName}=@{proName}", parms);
-            // SET covers only non-key, non-identity, non-null properties, so nulls leave the
-            // stored value unchanged instead of clearing it.
+                , (colName, proName) => $"{colName}=@{proName}", parms, true);
+            // SET covers only non-key, non-identity properties that are set, so nulls and value
+            // types left at their default leave the stored value unchanged.
             sql.AppendFormat(" SET {0}", string.Join(",", retInfo.Item2));
             //where语句只更新主键字段
             var primaryKeyInfo = GetPrimaryKey(pmc);//防止修改多条 
@@ -268,17 +267,21 @@ namespace SilenceORM.EF
         /// <param name="pmc">实体类的配置信息</param>
         /// <param name="condFormat">SQL的格式化规则</param>
         /// <param name="parms">要构建的参数</param>
+        /// <param name="skipDefault">值类型属性为默认值(0、false)时视为未设置</param>
         /// <returns></returns>
         private static Tuple<LinkedList<string>,LinkedList<string>> ProvieParameter(T model,
-            Dictionary<string, ColumnAttribute> pmc, Func<string, string, string> condFormat, LinkedList<DbParameter> parms)
+            Dictionary<string, ColumnAttribute> pmc, Func<string, string, string> condFormat, LinkedList<DbParameter> parms, bool skipDefault = false)
         {
             LinkedList<string> pms = new LinkedList<string>(), tmpSql = new LinkedList<string>();
             foreach (var pmKey in pmc.Keys)
             {
-              var val = model.GetType().GetProperty(pmKey).GetValue(model);
+              var property = model.GetType().GetProperty(pmKey);
+              var val = property.GetValue(model);
               // Null-valued properties are skipped, so they contribute no column, condition or
-              // parameter; a model whose mapped properties are all null yields an empty list.
+              // parameter; with skipDefault so are non-nullable value types left at their default,
+              // which a new model cannot leave unset. A Nullable set to 0 still counts.
               if (val == null) continue;//只更新不为NULL的值
+              if (skipDefault && property.PropertyType.IsValueType && val.Equals(Activator.CreateInstance(property.PropertyType))) continue;
                 pms.AddLast(pmKey);
                 // condFormat receives the column name and the property name, so a property "Id"
                 // with column "t_Id" becomes "t_Id=@Id".

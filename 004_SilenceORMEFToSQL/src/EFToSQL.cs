@@ -101,8 +101,12 @@ namespace SilenceORM.EFToSQL
                 switch (operate)
                 {
                     case Operate.SELECT:
-                        sqlBuild.AppendFormat("\r\n WHERE ");
-                        sqlBuild.Append(string.Join(" and ", PrepareSQL<T>(model, pams, (colName, value) => string.Format("{0}=@{1}", colName, value), parms)));
+                        // A model with no property set gives no condition and no WHERE, so it
+                        // selects every row too.
+                        var conditions = PrepareSQL<T>(model, pams, (colName, value) => string.Format("{0}=@{1}", colName, value), parms, true);
+                        if (conditions.Count > 0)
+                            sqlBuild.AppendFormat("\r\n WHERE ");
+                        sqlBuild.Append(string.Join(" and ", conditions));
                         break;
                     case Operate.INSERT:
                         // Identity columns are left out so the database generates their values;
@@ -116,7 +120,7 @@ namespace SilenceORM.EFToSQL
                         // The SET list leaves out identity and primary key columns. Because of
                         // this, no parameter name is added twice when the key properties are added
                         // again for the WHERE clause.
-                        sqlBuild.AppendFormat(" SET {0}", string.Join(",", PrepareSQL<T>(model, pams.Where(c => !c.Value.IsIdentity && !c.Value.IsPrimaryKey).ToDictionary(c => c.Key, c => c.Value), (colName, proName) => string.Format("{0}=@{1}", colName, proName), parms)));
+                        sqlBuild.AppendFormat(" SET {0}", string.Join(",", PrepareSQL<T>(model, pams.Where(c => !c.Value.IsIdentity && !c.Value.IsPrimaryKey).ToDictionary(c => c.Key, c => c.Value), (colName, proName) => string.Format("{0}=@{1}", colName, proName), parms, true)));
                         var primaryKey = GetPrimaryKey(properties.Value);
                         // The WHERE clause uses only the primary key properties, taken from the
                         // same attribute dictionary after the prefix has been applied.
@@ -124,7 +128,7 @@ namespace SilenceORM.EFToSQL
                         break;
                     case Operate.DELETE:
                         sqlBuild.Append("\r\n WHERE ");
-                        sqlBuild.Append(string.Join(" and ", PrepareSQL<T>(model, pams, (colName, proName) => string.Format("{0}=@{1}", colName, proName), parms)));
+                        sqlBuild.Append(string.Join(" and ", PrepareSQL<T>(model, pams, (colName, proName) => string.Format("{0}=@{1}", colName, proName), parms, true)));
                         break;
                 }
 
@@ -133,16 +137,20 @@ namespace SilenceORM.EFToSQL
             return new Tuple<string, DbParameter[], Dictionary<string, string>>(sqlBuild.ToString(), parms.ToArray(), pams.ToDictionary(c => c.Key, c => c.Value == null ? c.Key : c.Value.ColumnName));
         }
 
-        static LinkedList<string> PrepareSQL<T>(T model, Dictionary<string, ColumnAttribute> pmc, Func<string, string, string> condFormat, LinkedList<DbParameter> parms)
+        static LinkedList<string> PrepareSQL<T>(T model, Dictionary<string, ColumnAttribute> pmc, Func<string, string, string> condFormat, LinkedList<DbParameter> parms, bool skipDefault = false)
         {
             var cond = new LinkedList<string>();
             foreach (string key in pmc.Keys)
             {
                 // Null property values are skipped, so only set properties become columns or
-                // conditions. Value-type properties are never null and are always included. Each
-                // parameter is named after the property, not the column.
-                object v = model.GetType().GetProperty(key).GetValue(model);
+                // conditions. Value-type properties are never null; with skipDefault those left at
+                // their default (0, false) count as not set, while a Nullable set to 0 still
+                // counts. Each parameter is named after the property, not the column.
+                PropertyInfo property = model.GetType().GetProperty(key);
+                object v = property.GetValue(model);
                 if (v == null)
+                    continue;
+                if (skipDefault && property.PropertyType.IsValueType && v.Equals(Activator.CreateInstance(property.PropertyType)))
                     continue;
                 if (condFormat != null)
                     cond.AddLast(condFormat(pmc[key].ColumnName, key));

@@ -31,16 +31,16 @@ namespace SilenceORM.Tests
         }
 
         /// <summary>
-        /// Adds a TB_Profile row with UserStatus 0, UserFrom 0, IsDel false and no CreateTime.
+        /// Adds a TB_Profile row with UserStatus 0, UserFrom 5, IsDel false and no CreateTime.
         /// </summary>
         public static void AddUser(int id, string recordId, string userName)
         {
-            Run("INSERT INTO TB_Profile(Id, RecordId, UserName, UserStatus, UserFrom, IsDel) VALUES(@p0, @p1, @p2, @p3, @p4, @p5)", id, recordId, userName, 0, 0, false);
+            Run("INSERT INTO TB_Profile(Id, RecordId, UserName, UserStatus, UserFrom, IsDel) VALUES(@p0, @p1, @p2, @p3, @p4, @p5)", id, recordId, userName, 0, 5, false);
         }
 
         public static List<string> UserNames(string recordId)
         {
-            return Read("SELECT UserName || ' ' || UserStatus FROM TB_Profile WHERE RecordId = @p0", recordId);
+            return Read("SELECT UserName || ' ' || UserStatus || ' ' || UserFrom FROM TB_Profile WHERE RecordId = @p0", recordId);
         }
 
         public static void RemoveUsers(string recordIdPrefix)

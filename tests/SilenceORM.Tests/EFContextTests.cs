@@ -24,6 +24,7 @@ namespace SilenceORM.Tests
             Assert.Equal("{efc-1}", user.RecordId);
             Assert.Equal("alice", user.UserName);
             Assert.Null(user.CreateTime);
+            Assert.Contains(EFContext.Select(new User()), u => u.RecordId == "{efc-2}");
         }
 
         [Fact]
@@ -32,7 +33,7 @@ namespace SilenceORM.Tests
             int count = EFContext.Insert(new User { RecordId = "{efc-3}", UserName = "carol", UserStatus = 2, CreateTime = DateTime.Now });
 
             Assert.Equal(1, count);
-            Assert.Equal(new[] { "carol 2" }, Db.UserNames("{efc-3}"));
+            Assert.Equal(new[] { "carol 2 0" }, Db.UserNames("{efc-3}"));
             Assert.NotEqual(new[] { "0" }, Db.Read("SELECT Id FROM TB_Profile WHERE RecordId = @p0", "{efc-3}"));
         }
 
@@ -51,8 +52,8 @@ namespace SilenceORM.Tests
             int count = EFContext.Update(new User { RecordId = "{efc-4}", UserName = "dave2", UserStatus = 3 });
 
             Assert.Equal(1, count);
-            Assert.Equal(new[] { "dave2 3" }, Db.UserNames("{efc-4}"));
-            Assert.Equal(new[] { "erin 0" }, Db.UserNames("{efc-5}"));
+            Assert.Equal(new[] { "dave2 3 5" }, Db.UserNames("{efc-4}"));
+            Assert.Equal(new[] { "erin 0 5" }, Db.UserNames("{efc-5}"));
         }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace SilenceORM.Tests
         }
 
         [Fact]
-        public void SelectOfNullReturnsEveryRow()
+        public void SelectOfNullOrAnEmptyModelReturnsEveryRowAndAFilterItsRows()
         {
             Db.AddUser(900021, "{e2s-1}", "alice");
             Db.AddUser(900022, "{e2s-2}", "bob");
@@ -23,6 +23,8 @@ namespace SilenceORM.Tests
 
             Assert.Equal("alice", users.Single(u => u.RecordId == "{e2s-1}").UserName);
             Assert.Equal(900022, users.Single(u => u.RecordId == "{e2s-2}").Id);
+            Assert.Contains(Front.Select(new User()), u => u.RecordId == "{e2s-1}");
+            Assert.Equal("{e2s-2}", Assert.Single(Front.Select(new User { Id = 900022 })).RecordId);
         }
 
         [Fact]
@@ -31,7 +33,7 @@ namespace SilenceORM.Tests
             int count = Front.Insert(new User { RecordId = "{e2s-3}", UserName = "carol", UserStatus = 2, CreateTime = DateTime.Now });
 
             Assert.Equal(1, count);
-            Assert.Equal(new[] { "carol 2" }, Db.UserNames("{e2s-3}"));
+            Assert.Equal(new[] { "carol 2 0" }, Db.UserNames("{e2s-3}"));
         }
 
         [Fact]
@@ -43,8 +45,8 @@ namespace SilenceORM.Tests
             int count = Front.Update(new User { RecordId = "{e2s-4}", UserName = "dave2", UserStatus = 3 });
 
             Assert.Equal(1, count);
-            Assert.Equal(new[] { "dave2 3" }, Db.UserNames("{e2s-4}"));
-            Assert.Equal(new[] { "erin 0" }, Db.UserNames("{e2s-5}"));
+            Assert.Equal(new[] { "dave2 3 5" }, Db.UserNames("{e2s-4}"));
+            Assert.Equal(new[] { "erin 0 5" }, Db.UserNames("{e2s-5}"));
         }
 
         [Fact]
