@@ -47,8 +47,8 @@ namespace TestConsole
             {
                 foreach (User u in users)
                 {
-                    // CreateTime is nullable and .Value throws when a row has no creation time.
-                    Console.WriteLine("用户名：{0}，主键：{1}，创建时间：{2}", u.UserName, u.RecordId, u.CreateTime.Value.ToShortDateString());
+                    // CreateTime is nullable; a row with no creation time prints an empty one.
+                    Console.WriteLine("用户名：{0}，主键：{1}，创建时间：{2}", u.UserName, u.RecordId, u.CreateTime?.ToShortDateString());
                 }
             }
         }
