@@ -5,6 +5,12 @@
 set -euo pipefail
 
 if ! pg_lsclusters -h 15 main | grep -q online; then
+    # The cluster is down, so a socket lock naming its data directory was left by a postmaster that
+    # is gone; the start refuses it when its PID has since gone to another postgres-owned process.
+    lock=/var/run/postgresql/.s.PGSQL.5432.lock
+    if [ -f "$lock" ] && [ "$(sed -n 2p "$lock")" = /var/lib/postgresql/15/main ]; then
+        rm -f "$lock"
+    fi
     pg_ctlcluster 15 main start
 fi
 
