@@ -1,4 +1,4 @@
--- The table that 005_TestConsole/src/User.cs maps to.
+-- The table that TestConsole/src/User.cs maps to.
 CREATE TABLE TB_Profile
 (
     Id serial,
