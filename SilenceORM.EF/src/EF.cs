@@ -51,9 +51,7 @@ namespace SilenceORM.EF
                 List<T> models = new List<T>();
                 while (dr.Read())
                 {
-                    // For a reference type default(T) is null, so a new instance is created for
-                    // every row.
-                    var model = default(T) != null ? default(T) : new T();
+                    var model = new T();
                     foreach (var pmc in splitParm.Item3.Keys)
                     {
                         // DBNull is skipped so that assigning it to a property does not throw; the
