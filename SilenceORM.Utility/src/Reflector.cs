@@ -12,40 +12,40 @@ namespace SilenceORM.Utility
         /// </summary>
         public static KeyValuePair<TableAttribute, IList<Tuple<string, Type, ColumnAttribute>>> GetPropertiesForModel<T>() where T: new()
         {
-            KeyValuePair<TableAttribute, IList<Tuple<string, Type, ColumnAttribute>>> rList;
-            Type m = typeof(T);
+            KeyValuePair<TableAttribute, IList<Tuple<string, Type, ColumnAttribute>>> result;
+            Type type = typeof(T);
 
             // GetCustomAttribute returns null when T declares no TableAttribute; a default named
             // after the class is then built, so the returned key is never null.
-            TableAttribute table = m.GetCustomAttribute<TableAttribute>();
+            TableAttribute table = type.GetCustomAttribute<TableAttribute>();
 
             if (table == null)
-                table = new TableAttribute(m.Name, "");
+                table = new TableAttribute(type.Name, "");
 
-            rList = new KeyValuePair<TableAttribute, IList<Tuple<string, Type, ColumnAttribute>>>(table, new List<Tuple<string, Type, ColumnAttribute>>());
+            result = new KeyValuePair<TableAttribute, IList<Tuple<string, Type, ColumnAttribute>>>(table, new List<Tuple<string, Type, ColumnAttribute>>());
             // Only public instance properties are listed; static and non-public ones are skipped.
-            PropertyInfo[] mProperties = m.GetProperties(BindingFlags.Instance | BindingFlags.Public);
+            PropertyInfo[] properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
 
-            foreach(PropertyInfo mProperty in mProperties)
+            foreach(PropertyInfo property in properties)
             {
                 Tuple<string, Type, ColumnAttribute> tup = null;
-                ColumnAttribute mColumn = mProperty.GetCustomAttribute<ColumnAttribute>();
+                ColumnAttribute column = property.GetCustomAttribute<ColumnAttribute>();
 
                 // A property without a column mapping still gets an entry, with null as its third
                 // item.
-                if (mColumn == null)
+                if (column == null)
                 {
-                    tup = new Tuple<string, Type, ColumnAttribute>(mProperty.Name, mProperty.PropertyType, null);
+                    tup = new Tuple<string, Type, ColumnAttribute>(property.Name, property.PropertyType, null);
                 }
                 else
                 {
-                    tup = new Tuple<string, Type, ColumnAttribute>(mProperty.Name, mProperty.PropertyType, mColumn);
+                    tup = new Tuple<string, Type, ColumnAttribute>(property.Name, property.PropertyType, column);
                 }
 
-                rList.Value.Add(tup);
+                result.Value.Add(tup);
             }
 
-            return rList;
+            return result;
 
         }
     }
