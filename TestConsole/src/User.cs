@@ -106,9 +106,7 @@ namespace TestConsole
         /// </summary>
         public User CreateUser(int id, string name)
         {
-            User user = new User(id, name);
-
-            return user;
+            return new User(id, name);
         }
         #endregion
     }
